@@ -1,0 +1,8 @@
+namespace GartaTra.Design
+{
+    using System.Web.UI.Design;
+
+    public class UploadPersistedFileDesigner : ControlDesigner
+    {
+    }
+}

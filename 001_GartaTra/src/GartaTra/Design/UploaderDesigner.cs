@@ -1,0 +1,9 @@
+namespace GartaTra.Design
+{
+    using System.Web.UI.Design;
+
+
+    public class UploaderDesigner : ControlDesigner
+    {
+    }
+}

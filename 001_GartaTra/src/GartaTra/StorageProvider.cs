@@ -1,0 +1,28 @@
+#region Using Directives
+
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.Design;
+
+using Acd = System.Collections.Generic;
+
+
+#endregion
+
+namespace GartaTra
+{
+    #region uploaderProvider contract
+    public interface IAjaxUploader
+    {
+        string GetTempDirectory();
+        UploaderProvider GetUploaderProvider();
+    }
+
+    public interface IUploaderRenameProvider
+    {
+        void Rename(Guid guid, string newname);
+    }
+    #endregion
+}

@@ -1,0 +1,9 @@
+namespace AjaxUploader.Demos
+{
+    public class DefaultPage : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, System.EventArgs e)
+        {
+        }
+    }
+}
