@@ -13,6 +13,7 @@ using AjaxUploader.Services;
 
 namespace GartaTra
 {
+    [Designer(typeof(Design.UploadAttachmentsDesigner))]
     public class UploadAttachments : AjaxUploader.Controls.AjaxAttachments
     {
         private AttachmentItemCollection _items;

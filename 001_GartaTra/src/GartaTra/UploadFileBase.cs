@@ -84,6 +84,7 @@ namespace GartaTra
 		}
 	}
 
+	[Designer(typeof(Design.UploaderDesigner))]
 	public class Uploader : UploadFileBase
 	{
 		public Uploader()

@@ -7,6 +7,7 @@ namespace GartaTra
     /// <summary>
     /// Specifies the single uploaded PersistedFile for Uploader control.
     /// </summary>
+    [Designer(typeof(Design.UploadPersistedFileDesigner))]
     public class UploadPersistedFile : UploadFileBase
     {
         public UploadPersistedFile()

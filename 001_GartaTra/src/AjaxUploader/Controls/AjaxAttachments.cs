@@ -192,7 +192,7 @@ namespace AjaxUploader.Controls
             writer.RenderEndTag();
         }
 
-        private static long ParseSize(string size, long defaultValue)
+        internal static long ParseSize(string size, long defaultValue)
         {
             if (string.IsNullOrEmpty(size)) return defaultValue;
             size = size.Trim().ToUpperInvariant();
@@ -209,12 +209,12 @@ namespace AjaxUploader.Controls
             return defaultValue;
         }
 
-        private static string BoolJs(bool value)
+        internal static string BoolJs(bool value)
         {
             return value ? "true" : "false";
         }
 
-        private static string EscapeJs(string value)
+        internal static string EscapeJs(string value)
         {
             if (string.IsNullOrEmpty(value)) return "";
             return HttpUtility.JavaScriptStringEncode(value);

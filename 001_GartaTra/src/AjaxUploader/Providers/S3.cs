@@ -37,6 +37,11 @@ namespace AjaxUploader.Providers {
     public string Location { get; set; }
   }
 
+  public class S3Part {
+    public int PartNumber { get; set; }
+    public string ETag { get; set; }
+  }
+
   public class S3AbortRequest {
     public string UploadId { get; set; }
     public string Key { get; set; }
