@@ -9,7 +9,6 @@ namespace AjaxUploader.Controls
     /// File upload control: a select button and a queue with progress. It takes the posted
     /// GUIDs and raises its events as <see cref="AjaxAttachments"/> does.
     /// </summary>
-    [DefaultProperty("Multiple")]
     [ToolboxData("<{0}:AjaxFileUpload runat=\"server\" />")]
     public class AjaxFileUpload : AjaxAttachments, INamingContainer
     {
