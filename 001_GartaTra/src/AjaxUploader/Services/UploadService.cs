@@ -29,7 +29,7 @@ namespace AjaxUploader.Services
         public UploadResult UploadChunk(string uploadId, int chunkIndex, int totalChunks,
                                         string fileName, long totalFileSize, Stream chunkStream)
         {
-            if (uploadId == null || !PlainName.IsMatch(uploadId))
+            if (!IsPlainName(uploadId))
                 return UploadResult.Failed("Invalid upload id.");
             if (chunkIndex < 0 || chunkIndex >= totalChunks)
                 return UploadResult.Failed("Invalid chunk index.");
@@ -45,7 +45,7 @@ namespace AjaxUploader.Services
 
         public UploadResult CompleteChunkedUpload(string uploadId, string fileName, int totalChunks)
         {
-            if (uploadId == null || !PlainName.IsMatch(uploadId))
+            if (!IsPlainName(uploadId))
                 return UploadResult.Failed("Invalid upload id.");
             return Persisted(_provider.AssembleChunks(uploadId, fileName, totalChunks));
         }
@@ -87,6 +87,11 @@ namespace AjaxUploader.Services
             if (fileSize > AjaxUploaderConfig.MaxFileSizeBytes)
                 return string.Format("{0} exceeds the maximum file size of {1} bytes.", fileName, AjaxUploaderConfig.MaxFileSizeBytes);
             return null;
+        }
+
+        private static bool IsPlainName(string uploadId)
+        {
+            return uploadId != null && PlainName.IsMatch(uploadId);
         }
 
         private UploadResult Persisted(Guid guid)
