@@ -57,9 +57,17 @@ namespace AjaxUploader.Tests
             var changed = new List<string>();
             control.FileChanged += (s, e) => changed.Add(e.File.FileName);
 
-            var html = new TestPage(new NameValueCollection { { "Persisted1", Upload("v1.txt", "one").ToString() } }, control).Run();
+            var first = Upload("v1.txt", "one").ToString();
+            var page = new TestPage(new NameValueCollection { { "Persisted1", first } }, control);
+            var html = page.Run();
             Assert.Equal("v1.txt", control.File.FileName);
             Assert.Contains("\"name\":\"v1.txt\"", html);
+
+            // The next postback posts the shown file's GUID again: no change.
+            var next = new UploadPersistedFile { ID = "Persisted1" };
+            next.FileChanged += (s, e) => changed.Add(e.File.FileName);
+            new TestPage(new NameValueCollection { { "Persisted1", first } }, next) { State = page.State }.Run();
+            Assert.Equal("v1.txt", next.File.FileName);
 
             control.ChangeFile(3, "v2.txt", new MemoryStream(Encoding.UTF8.GetBytes("two")));
             Assert.Equal(("v2.txt", 3), (control.File.FileName, control.File.FileSize));
@@ -88,11 +96,17 @@ namespace AjaxUploader.Tests
             control.FileUploaded += (s, e) => events.Add("uploaded " + e.FileName);
             control.UploadCompleted += (s, e) => events.Add("completed " + e.Length);
 
-            var html = new TestPage(new NameValueCollection { { "Attachments1", first + "," + second + "," + third } }, control).Run();
+            var page = new TestPage(new NameValueCollection { { "Attachments1", first + "," + second + "," + third } }, control);
+            var html = page.Run();
 
             Assert.Equal(new[] { "added a.txt", "uploaded a.txt", "added b.txt", "uploaded b.txt", "added c.txt", "uploaded c.txt", "completed 3" }, events);
             Assert.Equal(3, control.GetAttachmentCount());
             Assert.Contains("\"name\":\"b.txt\",\"size\":2", html);
+
+            // The next postback with the field emptied drops them all.
+            var emptied = new UploadAttachments { ID = "Attachments1" };
+            new TestPage(new NameValueCollection { { "Attachments1", "" } }, emptied) { State = page.State }.Run();
+            Assert.Empty(emptied.Items);
 
             control.Items[1].Checked = false;
             control.DeleteUncheckedAttachments();

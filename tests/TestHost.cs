@@ -43,7 +43,7 @@ namespace AjaxUploader.Tests
 
     /// <summary>
     /// Runs the real Page lifecycle over the given controls; a non-null post makes it a postback
-    /// whose fields reach the controls as the page's posted data.
+    /// whose fields reach the controls as the page's posted data, with the view state in State.
     /// </summary>
     public class TestPage : Page
     {
@@ -56,14 +56,29 @@ namespace AjaxUploader.Tests
             _controls = controls;
         }
 
+        /// <summary>The view state that a postback loads, and after a run the one that the page saved.</summary>
+        public string State { get; set; }
+
+        protected override object LoadPageStateFromPersistenceMedium()
+        {
+            return State == null ? null : new ObjectStateFormatter().Deserialize(State);
+        }
+
+        protected override void SavePageStateToPersistenceMedium(object state)
+        {
+            State = new ObjectStateFormatter().Serialize(state);
+        }
+
         protected override NameValueCollection DeterminePostBackMode()
         {
-            return _post;
+            // The base call takes a postback's state as this page's own, so that the page loads it.
+            return base.DeterminePostBackMode() == null ? null : _post;
         }
 
         protected override void FrameworkInitialize()
         {
             base.FrameworkInitialize();
+            RegisterViewStateHandler();
             foreach (var control in _controls)
                 Controls.Add(control);
         }
@@ -71,7 +86,7 @@ namespace AjaxUploader.Tests
         public string Run()
         {
             var writer = new StringWriter();
-            var request = new HttpRequest("Default.aspx", "http://localhost/Default.aspx", "");
+            var request = new HttpRequest("Default.aspx", "http://localhost/Default.aspx", _post == null ? "" : "__VIEWSTATE=");
             ((IHttpHandler)this).ProcessRequest(new HttpContext(request, new HttpResponse(writer)));
             return writer.ToString();
         }

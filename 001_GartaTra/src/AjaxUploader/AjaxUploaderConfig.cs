@@ -36,7 +36,7 @@ namespace AjaxUploader
                 }
                 if (directory.StartsWith("~/") && HostingEnvironment.IsHosted)
                 {
-                    directory = HostingEnvironment.MapPath(directory);
+                    directory = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, directory.Substring(2));
                 }
                 Directory.CreateDirectory(directory);
                 return directory;

@@ -381,6 +381,12 @@ namespace GartaTra
             return _itemsTable;
         }
 
+        public override bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
+        {
+            // An emptied field drops the attachments that this page listed.
+            return base.LoadPostData(postDataKey, postCollection) || GetStates().Count > 0;
+        }
+
         public override void RaisePostDataChangedEvent()
         {
             var states = GetStates();

@@ -66,6 +66,16 @@ namespace GartaTra
         }
 
         /// <summary>
+        /// The posted GUID of the file that is already persisted here is no change.
+        /// </summary>
+        public override bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
+        {
+            base.LoadPostData(postDataKey, postCollection);
+            this.UploadedFileGuids.RemoveAll(guid => guid.ToString() == this.ViewState["PersistedFileGuid"] as string);
+            return this.UploadedFileGuids.Count > 0;
+        }
+
+        /// <summary>
         /// Invoked upon post back.
         /// </summary>
         public override void RaisePostDataChangedEvent()
