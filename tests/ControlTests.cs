@@ -126,9 +126,17 @@ namespace AjaxUploader.Tests
             provider.Names[guid] = "contract.pdf";
             var control = new UploadAttachments { ID = "Attachments1", CustomProvider = provider };
 
-            control.AddCustomAttachment(guid);
+            control.Load += (s, e) => control.AddCustomAttachment(guid);
+            var page = new TestPage(null, control);
+            page.Run();
             var item = Assert.Single(control.Items);
             Assert.Equal(("contract.pdf", 12), (item.FileName, item.FileSize));
+
+            // The client posts the listed custom attachment back with an upload: it is kept once.
+            var uploaded = Upload("d.txt", "d");
+            var next = new UploadAttachments { ID = "Attachments1", CustomProvider = provider };
+            new TestPage(new NameValueCollection { { "Attachments1", guid + "," + uploaded } }, next) { State = page.State }.Run();
+            Assert.Equal(new[] { "contract.pdf", "d.txt" }, next.Items.Select(i => i.FileName));
 
             item.Delete();
             Assert.Empty(control.Items);

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using AjaxUploader.Models;
 using AjaxUploader.Providers;
 using AjaxUploader.Services;
 using GartaTra;
@@ -65,6 +68,19 @@ namespace AjaxUploader.Tests
             Assert.Equal("hello world", Read(_service.OpenFile(first.FileGuid.Value)));
             Assert.True(_service.GetFileInfo(first.FileGuid.Value).IsPersisted);
             Assert.False(Directory.Exists(Path.Combine(TempDirectory, "chunks", uploadId)));
+
+            // The last two chunks arriving together are assembled once, whole.
+            for (var attempt = 0; attempt < 10; attempt++)
+            {
+                var pairId = "pair" + Guid.NewGuid().ToString("N");
+                var together = new Barrier(2);
+                var results = Task.WhenAll(Enumerable.Range(0, 2).Select(i => Task.Run(() =>
+                {
+                    together.SignalAndWait();
+                    return new UploadService().UploadChunk(pairId, i, 2, "pair.bin", 2 << 20, new MemoryStream(new byte[1 << 20]));
+                }))).Result;
+                Assert.Equal(2L << 20, _service.GetFileInfo(Assert.Single(results, r => r.FileGuid != null).FileGuid.Value).FileSize);
+            }
         }
 
         [Fact]
@@ -85,6 +101,8 @@ namespace AjaxUploader.Tests
                 Assert.False(result.Success);
             }
             Assert.False(_service.UploadChunk("id1", 2, 2, "a.txt", 1, new MemoryStream(new byte[1])).Success);
+            var undeclared = _service.UploadChunk("under" + Guid.NewGuid().ToString("N"), 0, 1, "big.bin", 1, new MemoryStream(new byte[limit + 1]));
+            Assert.Contains("big.bin", undeclared.ErrorMessage);
         }
 
         [Fact]

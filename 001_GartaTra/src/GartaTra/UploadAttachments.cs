@@ -394,12 +394,15 @@ namespace GartaTra
             var keptCustomStates = states.Where(s => s.IsCustom).ToList();
             var created = new List<AttachmentItem>();
 
-            foreach (var fileGuid in UploadedFileGuids)
+            foreach (var fileGuid in UploadedFileGuids.Distinct())
             {
                 if (existing.TryGetValue(fileGuid, out var state))
                 {
                     state.Visible = true;
-                    keptCustomStates.Add(state);
+                    if (!state.IsCustom)
+                    {
+                        keptCustomStates.Add(state);
+                    }
                     continue;
                 }
 
@@ -768,11 +771,11 @@ namespace GartaTra
 
             size = size.Trim().ToUpperInvariant();
             double val;
-            if (size.EndsWith("GB") && double.TryParse(size.Substring(0, size.Length - 2), out val))
+            if (size.EndsWith("GB") && double.TryParse(size.Substring(0, size.Length - 2), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                 return (long)(val * 1024 * 1024 * 1024);
-            if (size.EndsWith("MB") && double.TryParse(size.Substring(0, size.Length - 2), out val))
+            if (size.EndsWith("MB") && double.TryParse(size.Substring(0, size.Length - 2), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                 return (long)(val * 1024 * 1024);
-            if (size.EndsWith("KB") && double.TryParse(size.Substring(0, size.Length - 2), out val))
+            if (size.EndsWith("KB") && double.TryParse(size.Substring(0, size.Length - 2), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                 return (long)(val * 1024);
             long plain;
             return long.TryParse(size, out plain) ? plain : defaultValue;

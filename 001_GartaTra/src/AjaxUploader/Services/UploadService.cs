@@ -13,6 +13,8 @@ namespace AjaxUploader.Services
     public class UploadService : IUploadService
     {
         private static readonly Regex PlainName = new Regex("^[A-Za-z0-9_-]+$");
+        /// <summary>Lets one request at a time store a chunk, count the chunks and assemble them.</summary>
+        private static readonly object ChunkLock = new object();
         private readonly IUploaderProvider _provider = ProviderFactory.GetProvider();
 
         public UploadResult UploadFile(Stream fileStream, string fileName, long fileSize, string contentType = null)
@@ -37,10 +39,16 @@ namespace AjaxUploader.Services
             if (error != null)
                 return UploadResult.Failed(error);
 
-            _provider.SaveChunk(uploadId, chunkIndex, chunkStream);
-            if (_provider.GetCompletedChunks(uploadId) < totalChunks)
-                return new UploadResult { Success = true, FileName = fileName, FileSize = _provider.GetUploadedLength(uploadId) };
-            return CompleteChunkedUpload(uploadId, fileName, totalChunks);
+            lock (ChunkLock)
+            {
+                _provider.SaveChunk(uploadId, chunkIndex, chunkStream);
+                error = ValidateFile(fileName, _provider.GetUploadedLength(uploadId));
+                if (error != null)
+                    return UploadResult.Failed(error);
+                if (_provider.GetCompletedChunks(uploadId) < totalChunks)
+                    return new UploadResult { Success = true, FileName = fileName, FileSize = _provider.GetUploadedLength(uploadId) };
+                return CompleteChunkedUpload(uploadId, fileName, totalChunks);
+            }
         }
 
         public UploadResult CompleteChunkedUpload(string uploadId, string fileName, int totalChunks)
