@@ -42,11 +42,12 @@ namespace AjaxUploader.Services
             lock (ChunkLock)
             {
                 _provider.SaveChunk(uploadId, chunkIndex, chunkStream);
-                error = ValidateFile(fileName, _provider.GetUploadedLength(uploadId));
+                var uploadedLength = _provider.GetUploadedLength(uploadId);
+                error = ValidateFile(fileName, uploadedLength);
                 if (error != null)
                     return UploadResult.Failed(error);
                 if (_provider.GetCompletedChunks(uploadId) < totalChunks)
-                    return new UploadResult { Success = true, FileName = fileName, FileSize = _provider.GetUploadedLength(uploadId) };
+                    return new UploadResult { Success = true, FileName = fileName, FileSize = uploadedLength };
                 return CompleteChunkedUpload(uploadId, fileName, totalChunks);
             }
         }
