@@ -29,9 +29,9 @@ namespace GartaTra
         private readonly WebControl _itemsTable = new WebControl(HtmlTextWriterTag.Table);
         private readonly UploaderValidateOption _validateOption = new UploaderValidateOption();
         private readonly Button _insertButton = new Button();
-        private readonly Button _parityCancelButton = new Button();
-        private readonly Panel _parityProgressPanel = new Panel();
-        private readonly Label _parityProgressLabel = new Label();
+        private readonly Button _cancelButton = new Button();
+        private readonly Panel _progressPanel = new Panel();
+        private readonly Label _progressLabel = new Label();
 
         public UploadAttachments()
         {
@@ -391,7 +391,7 @@ namespace GartaTra
         {
             var states = GetStates();
             var existing = states.ToDictionary(s => s.FileGuid, s => s);
-            var keptCustomStates = states.Where(s => s.IsCustom).ToList();
+            var keptStates = states.Where(s => s.IsCustom).ToList();
             var created = new List<AttachmentItem>();
 
             foreach (var fileGuid in UploadedFileGuids.Distinct())
@@ -401,7 +401,7 @@ namespace GartaTra
                     state.Visible = true;
                     if (!state.IsCustom)
                     {
-                        keptCustomStates.Add(state);
+                        keptStates.Add(state);
                     }
                     continue;
                 }
@@ -421,11 +421,11 @@ namespace GartaTra
                     Visible = true
                 };
 
-                keptCustomStates.Add(state);
+                keptStates.Add(state);
                 created.Add(new AttachmentItem(this, state));
             }
 
-            SaveStates(keptCustomStates);
+            SaveStates(keptStates);
 
             var uploaderArgs = new List<UploaderEventArgs>();
             foreach (var item in created)
@@ -865,7 +865,7 @@ namespace GartaTra
             return info == null ? null : new MvcUploadFile(GetUploaderProvider(), info);
         }
 
-        private sealed class ParityNoopDisposable : IDisposable
+        private sealed class NoopDisposable : IDisposable
         {
             public void Dispose()
             {
@@ -874,7 +874,7 @@ namespace GartaTra
 
         public IDisposable Impersonate()
         {
-            return new ParityNoopDisposable();
+            return new NoopDisposable();
         }
 
         internal Dictionary<string, string> GetLegacyStringOverrides()
@@ -906,34 +906,34 @@ namespace GartaTra
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public Button CancelButton { get { return _parityCancelButton; } }
+        public Button CancelButton { get { return _cancelButton; } }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public Panel ProgressPanel { get { return _parityProgressPanel; } }
+        public Panel ProgressPanel { get { return _progressPanel; } }
 
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public Label ProgressLabel { get { return _parityProgressLabel; } }
+        public Label ProgressLabel { get { return _progressLabel; } }
 
         [DefaultValue("Cancel")]
         public string CancelText
         {
-            get { return _parityCancelButton.Text; }
-            set { _parityCancelButton.Text = value; }
+            get { return _cancelButton.Text; }
+            set { _cancelButton.Text = value; }
         }
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-        public Style CancelButtonStyle { get { return _parityCancelButton.ControlStyle; } }
+        public Style CancelButtonStyle { get { return _cancelButton.ControlStyle; } }
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-        public Style ProgressPanelStyle { get { return _parityProgressPanel.ControlStyle; } }
+        public Style ProgressPanelStyle { get { return _progressPanel.ControlStyle; } }
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-        public Style ProgressLabelStyle { get { return _parityProgressLabel.ControlStyle; } }
+        public Style ProgressLabelStyle { get { return _progressLabel.ControlStyle; } }
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
