@@ -573,7 +573,7 @@ namespace GartaTra
 			{
 				var extensions = string.Join(",", _validateOption.AllowedFileExtensions
 					.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-					.Select(functionExt => "." + functionExt.Trim().TrimStart('.')));
+					.Select(ext => "." + ext.Trim().TrimStart('.')));
 				Extensions = extensions;
 			}
 
