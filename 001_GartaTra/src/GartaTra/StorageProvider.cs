@@ -6,8 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.Design;
 
-using Acd = System.Collections.Generic;
-
 
 #endregion
 
