@@ -89,11 +89,11 @@ namespace GartaTra
             base.Render(writer);
             if (this.DesignMode || this.File == null) return;
             var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            var marker = serializer.Serialize(new[] { new { guid = this.File.FileGuid, name = this.File.FileName, size = this.File.FileSize } });
+            var completedFiles = serializer.Serialize(new[] { new { guid = this.File.FileGuid, name = this.File.FileName, size = this.File.FileSize } });
             writer.Write("<script>(function(){function sync(){var i=AjaxUploader.getInstance('");
             writer.Write(this.ClientID);
             writer.Write("');if(!i)return;i.completedFiles=");
-            writer.Write(marker);
+            writer.Write(completedFiles);
             writer.Write(";if(i._renderQueue)i._renderQueue();if(i._renderPreviews)i._renderPreviews();if(i._syncHiddenField)i._syncHiddenField();}if(typeof AjaxUploader!=='undefined'){sync();}else if(document.readyState==='loading'){document.addEventListener('DOMContentLoaded',sync);}else{window.addEventListener('load',sync);}})();</script>");
         }
 
