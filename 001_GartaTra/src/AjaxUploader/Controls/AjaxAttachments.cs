@@ -197,13 +197,13 @@ namespace AjaxUploader.Controls
             if (string.IsNullOrEmpty(size)) return defaultValue;
             size = size.Trim().ToUpperInvariant();
             long result;
-            double mb, kb;
-            if (size.EndsWith("GB") && double.TryParse(size.Substring(0, size.Length - 2), out mb))
-                return (long)(mb * 1024 * 1024 * 1024);
-            if (size.EndsWith("MB") && double.TryParse(size.Substring(0, size.Length - 2), out mb))
-                return (long)(mb * 1024 * 1024);
-            if (size.EndsWith("KB") && double.TryParse(size.Substring(0, size.Length - 2), out kb))
-                return (long)(kb * 1024);
+            double amount;
+            if (size.EndsWith("GB") && double.TryParse(size.Substring(0, size.Length - 2), out amount))
+                return (long)(amount * 1024 * 1024 * 1024);
+            if (size.EndsWith("MB") && double.TryParse(size.Substring(0, size.Length - 2), out amount))
+                return (long)(amount * 1024 * 1024);
+            if (size.EndsWith("KB") && double.TryParse(size.Substring(0, size.Length - 2), out amount))
+                return (long)(amount * 1024);
             if (long.TryParse(size, out result))
                 return result;
             return defaultValue;
